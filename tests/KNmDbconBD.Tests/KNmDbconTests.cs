@@ -8,9 +8,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using Xunit;
 
-// The tests open servers on shared ports and redirect the console, so they run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace KNmDbconBD.Tests
 {
     /// <summary>
