@@ -63,27 +63,26 @@ namespace KNmDbconBD
             {
                 throw new COMException(Ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException Ex)
             {
                 // The retry happens exactly once. An exception thrown inside this catch block is
                 // not handled by the sibling catches, so a second failure reaches the caller
-                // unwrapped. The retry also resends the same Delta, so the update can be applied
-                // twice if the first call reached the server.
+                // unwrapped. Only a channel that was already faulted shows that the Delta never
+                // left; after any other failure the server may have applied it, so it is not
+                // resent and the error reaches the caller on the new channel.
                 InicializaServer();
+                if (!(Ex is CommunicationObjectFaultedException))
+                    throw new COMException(Ex.GetType().FullName + Ex.Message);
                 object get = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (get == null)
                     return DBNull.Value;
                 else
                     return get;
             }
-            catch (TimeoutException)
+            catch (TimeoutException Ex)
             {
                 InicializaServer();
-                object get = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (get == null)
-                    return DBNull.Value;
-                else
-                    return get;
+                throw new COMException(Ex.GetType().FullName + Ex.Message);
             }
             catch (Exception ex)
             {
@@ -492,9 +491,13 @@ namespace KNmDbconBD
             {
                 throw new COMException(Ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException Ex)
             {
                 InicializaServer();
+                // As in AS_ApplyUpdates, the statement is resent only when the channel was already
+                // faulted, since after any other failure the server may have executed it.
+                if (!(Ex is CommunicationObjectFaultedException))
+                    throw new COMException(Ex.GetType().FullName + "  " + Ex.Message);
                 // The input is re-cast inside the handler because the variables declared in the
                 // try block are not in scope here.
                 object[] dataIN = (object[])pDataIN;
@@ -503,14 +506,10 @@ namespace KNmDbconBD
                 pDataOUT = dataOUT;
                 return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException Ex)
             {
                 InicializaServer();
-                object[] dataIN = (object[])pDataIN;
-                object[] dataOUT;
-                int retorno = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-                pDataOUT = dataOUT;
-                return retorno;
+                throw new COMException(Ex.GetType().FullName + "  " + Ex.Message);
             }
             catch (Exception ex)
             {
@@ -541,12 +540,14 @@ namespace KNmDbconBD
 
         /// <summary>
         /// The values are kept so InicializaServer can recreate the same channel. Each call
-        /// replaces the channel without closing the previous one.
+        /// aborts the previous channel, which may be faulted, before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmDbconWCF>(valueA, valueB).Channel;
         }
 

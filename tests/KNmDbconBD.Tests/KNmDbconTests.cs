@@ -6,6 +6,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using KNmDbconBD.ServiceReference;
 using Xunit;
 
 namespace KNmDbconBD.Tests
@@ -180,20 +182,74 @@ namespace KNmDbconBD.Tests
             Assert.Equal("Clientes,Pedidos", App.AS_GetProviderNames());
         }
 
+        /// <summary>
+        /// Applies EjecutarSQL and AS_ApplyUpdates, counts them, then drops the connection before
+        /// answering, as a server that fails after it applied the request.
+        /// </summary>
+        public class DroppingSession : AppServerSession, IKNmDbconWCF
+        {
+            public static int Applied;
+
+            public new int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            {
+                pDataOUT = pDataIN;
+                pStError = "";
+                return 0;
+            }
+
+            public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            {
+                ErrorCount = Drop();
+                return null;
+            }
+
+            public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            {
+                pDataOUT = pDataIN;
+                pStError = "";
+                return Drop();
+            }
+
+            int Drop()
+            {
+                Applied++;
+                OperationContext.Current.Channel.Abort();
+                return 0;
+            }
+        }
+
         [Fact]
         public void RetryingCalls_ReconnectAndReplayTheLogin()
         {
             Connect();
             host.Abort();
             host = AppServerHost.Start(port, User, Password);
+            object owner = "dueño", parms = "x";
+            int recs;
+            Assert.Equal("SELECT", App.AS_GetRecords("Clientes", -1, out recs, 0, "SELECT", ref parms, ref owner));
             object data;
             string error;
-            Assert.Equal(1, Db.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
 
             host.Abort();
             host = AppServerHost.Start(port, User, "otra");
             var ex = Assert.Throws<COMException>(() => Db.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
             Assert.Equal("Usuario o clave incorrectos", ex.Message);
+
+            // A write that the server may have applied before the connection dropped is not resent.
+            host.Abort();
+            var dropping = new ServiceHost(typeof(DroppingSession));
+            dropping.AddServiceEndpoint(typeof(IKNmDbconWCF), new NetTcpBinding(SecurityMode.None),
+                "net.tcp://localhost:" + port + "/IKNmDbconWCF");
+            dropping.Open();
+            try
+            {
+                Connect();
+                Assert.Throws<COMException>(() => Db.EjecutarSQL(new object[] { "UPDATE" }, out data, out error));
+                Assert.Equal(1, DroppingSession.Applied);
+                Assert.Throws<COMException>(() => App.AS_ApplyUpdates("Clientes", new byte[] { 1 }, 0, out recs, ref owner));
+                Assert.Equal(2, DroppingSession.Applied);
+            }
+            finally { dropping.Abort(); }
         }
 
         [Fact]
