@@ -33,8 +33,8 @@ namespace KNmDbconBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// A fixed message about an inactivity timeout. Paths that do not reconnect append it to
@@ -531,7 +531,7 @@ namespace KNmDbconBD
         {
             // Before any Set_Appserver call, both stored values are null and the wrapper is built
             // from nulls.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -539,13 +539,14 @@ namespace KNmDbconBD
         }
 
         /// <summary>
-        /// The values are kept so InicializaServer can recreate the same channel. Each call
-        /// aborts the previous channel, which may be faulted, before replacing it.
+        /// valueA is the application server's host name and valueB its port. The values are
+        /// kept so InicializaServer can recreate the same channel. Each call aborts the previous
+        /// channel, which may be faulted, before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmDbconWCF>(valueA, valueB).Channel;
