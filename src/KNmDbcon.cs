@@ -40,7 +40,7 @@ namespace KNmDbconBD
         /// A fixed message about an inactivity timeout. Paths that do not reconnect append it to
         /// the COM error in place of the WCF text.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// FaultException derives from CommunicationException, so it must be caught first.
@@ -166,7 +166,7 @@ namespace KNmDbconBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -191,7 +191,7 @@ namespace KNmDbconBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -216,7 +216,7 @@ namespace KNmDbconBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -241,7 +241,7 @@ namespace KNmDbconBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -265,7 +265,7 @@ namespace KNmDbconBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -339,11 +339,11 @@ namespace KNmDbconBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -363,11 +363,11 @@ namespace KNmDbconBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -387,11 +387,11 @@ namespace KNmDbconBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -414,11 +414,11 @@ namespace KNmDbconBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -440,11 +440,11 @@ namespace KNmDbconBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -465,11 +465,11 @@ namespace KNmDbconBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
