@@ -100,7 +100,7 @@ namespace KNmDbconBD
             if (Params is DBNull)
                 Params = "";
             object[] param;
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
                 param = (object[])Params;
             else
             {
@@ -431,8 +431,7 @@ namespace KNmDbconBD
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                int retorno = com.GenerarRMT(dataIN);
-                return retorno;
+                return com.GenerarRMT(dataIN);
             }
             catch (FaultException Ex)
             {
